@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using UsbDeviceIds = new_ui_ins.DP_MP_3025DNW;
 namespace gardeto
 {
     class printers
@@ -903,13 +904,14 @@ namespace gardeto
             }
             catch (Exception)
             {
-                // Any failure returns the text stored under FW_MSG key 4444.
+                // Any failure returns the text stored under FW_MSG key 4444, with empty texts
+                // when there is no language file to read it from.
                 string[] re = new string[3];
                 StringBuilder getstr = new StringBuilder(255 * 10);
                 GetPrivateProfileString("FW_MSG", "4444", "", getstr, 255 * 10, apath);
                 re[0] = "4444";
                 re[1] = getstr.ToString().Split('-')[0];
-                re[2] = getstr.ToString().Split('-')[1];
+                re[2] = (getstr.ToString() + "-").Split('-')[1];
                 return re;
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using G = gardeto.AppState;
 
 namespace gardeto
 {
@@ -296,12 +297,12 @@ namespace gardeto
         }
         public static bool initeUSB(string vid, string pid)
         {
-            bool b = SYDALIA_initeUSB(vid, pid);
+            bool b = SYDALIA_initeUSB(pid, vid);
             return b;
         }
         public static bool initeUSB(string vid, string pid, string did)
         {
-            bool b = SYDALIA_initeUSB2(vid, pid, did);
+            bool b = SYDALIA_initeUSB2(pid, vid, did);
             return b;
         }
     }

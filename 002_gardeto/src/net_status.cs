@@ -1,0 +1,31 @@
+using System;
+using System.Management;
+
+namespace gardeto
+{
+    class net_status
+    {
+        /// <summary>
+        /// The host address of the printer's TCP/IP port, "" when it has none.
+        /// </summary>
+        public static string get_hostaddress_from_name(string name)
+        {
+            try
+            {
+                string portname = printers.get_portname_from_deviceid(name);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_TCPIPPrinterPort");
+                foreach (ManagementObject port in searcher.Get())
+                {
+                    if (portname.Equals((string)port.GetPropertyValue("Name"), StringComparison.OrdinalIgnoreCase))
+                    {
+                        return (string)port.GetPropertyValue("HostAddress") ?? "";
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return "";
+        }
+    }
+}
