@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace new_ui_ins
@@ -11,11 +12,7 @@ namespace new_ui_ins
         /// </summary>
         public static void unInstallPrinter_pnp(string vidPid, string hardwareId)
         {
-            foreach (string id in cd_files.GetInstanceIdItem(vidPid))
-            {
-                LANprinter.run_hidden("pnputil", "/remove-device \"" + id + "\"");
-            }
-            foreach (string id in cd_files.GetHardwareIdItem(hardwareId))
+            foreach (string id in cd_files.GetInstanceIdItem(vidPid).Concat(cd_files.GetHardwareIdItem(hardwareId)))
             {
                 LANprinter.run_hidden("pnputil", "/remove-device \"" + id + "\"");
             }
