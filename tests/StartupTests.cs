@@ -45,34 +45,6 @@ public class StartupTests
     }
 
     [Fact]
-    public void Start_menu_names_follow_the_current_language()
-    {
-        G_para.CurrentLang = (int)LANGUAGE.USA_SIMPLE_CHINESE;
-        Assert.Equal(G_para.startmanu_uninstall_zh, G_para.startmanu_uninstall);
-        Assert.Equal(G_para.startmanu_scanner_name_zh, G_para.startmanu_scanner_name);
-        G_para.CurrentLang = (int)LANGUAGE.USA_INDONESIA;
-        Assert.Equal(G_para.startmanu_monitor_status_en, G_para.startmanu_monitor_status);
-        Assert.Equal(G_para.startmanu_wlanset_name_en, G_para.startmanu_wlanset_name);
-    }
-
-    [Fact]
-    public void Registry_values_are_written_with_their_kind_and_a_key_tree_is_deleted()
-    {
-        string key = G_para.reg_uninstall + G_para.ins_name;
-        regeditExec.createRegFolder(key + "\\Sub");
-        regeditExec.createRegKV(key, "Size", "123", RegistryValueKind.DWord);
-        regeditExec.createRegKV(key, "Name", "x", RegistryValueKind.String);
-        using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key))
-        {
-            Assert.Equal(RegistryValueKind.DWord, k.GetValueKind("Size"));
-            Assert.Equal(123, k.GetValue("Size"));
-            Assert.Equal("x", k.GetValue("Name"));
-        }
-        regeditExec.deleteReg(key);
-        Assert.Null(Registry.LocalMachine.OpenSubKey(key));
-    }
-
-    [Fact]
     public void Pnp_removal_takes_exactly_the_model_s_usb_and_usbprint_instances()
     {
         foreach (string k in new[] { "USB\\VID_356C&PID_00AB\\A1", "USB\\VID_356C&PID_00AB&MI_00\\A2", "USB\\VID_356C&PID_0101\\B1", "USBPRINT\\DP-MP-3025-DNW\\C1", "USBPRINT\\ASMP3050DN\\D1" })

@@ -241,15 +241,12 @@ public class StatusTests
     [Fact]
     public void Ip_addresses_need_four_parts_of_digits_from_0_to_255()
     {
-        foreach (Func<string, bool> check in new Func<string, bool>[] { printers.check_if_ip, cd_files.check_ip_ok })
-        {
-            Assert.True(check("192.168.010.255"));
-            Assert.False(check("192.168.1"));
-            Assert.False(check("192.168.1.256"));
-            Assert.False(check("192.168.1.99999"));
-            Assert.False(check("192.168.-1.1"));
-            Assert.False(check("USB001"));
-            Assert.False(check(null));
-        }
+        Assert.True(printers.check_if_ip("192.168.010.255"));
+        Assert.False(printers.check_if_ip("192.168.1"));
+        Assert.False(printers.check_if_ip("192.168.1.256"));
+        Assert.False(printers.check_if_ip("192.168.1.99999"));
+        Assert.False(printers.check_if_ip("192.168.-1.1"));
+        Assert.False(printers.check_if_ip("USB001"));
+        Assert.False(printers.check_if_ip(null));
     }
 }

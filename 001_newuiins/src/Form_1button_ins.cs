@@ -32,10 +32,10 @@ namespace new_ui_ins
             if (install_mode)
             {
                 chk_desktop.SetBounds(12, 20, 436, 24);
-                chk_desktop.Text = T("创建桌面快捷方式", "Create a desktop shortcut", "Buat pintasan desktop");
+                chk_desktop.Text = lang_text("创建桌面快捷方式", "Create a desktop shortcut", "Buat pintasan desktop");
                 chk_desktop.Checked = true;
                 Controls.Add(chk_desktop);
-                btn_go.Text = T("安装", "Install", "Instal");
+                btn_go.Text = lang_text("安装", "Install", "Instal");
                 btn_go.Click += btn_install_Click;
             }
             else
@@ -43,14 +43,14 @@ namespace new_ui_ins
                 lst_printers.SetBounds(12, 12, 436, 205);
                 lst_printers.CheckOnClick = true;
                 Controls.Add(lst_printers);
-                btn_go.Text = T("卸载", "Uninstall", "Copot");
+                btn_go.Text = lang_text("卸载", "Uninstall", "Copot");
                 btn_go.Click += btn_uninstall_Click;
                 load_printers();
             }
             Controls.Add(lbl_msg);
             Controls.Add(btn_go);
         }
-        static string T(string zh, string en, string id)
+        static string lang_text(string zh, string en, string id)
         {
             if ((int)LANGUAGE.USA_SIMPLE_CHINESE == G_para.CurrentLang) return zh;
             if ((int)LANGUAGE.USA_INDONESIA == G_para.CurrentLang) return id;
@@ -70,11 +70,11 @@ namespace new_ui_ins
             cd_files.reg_install();
             if (cd_files.create_shortcut_autostart(DP_MP_3025DNW.usb_name, chk_desktop.Checked))
             {
-                lbl_msg.Text = T("安装成功。", "Installation succeeded.", "Instalasi berhasil.");
+                lbl_msg.Text = lang_text("安装成功。", "Installation succeeded.", "Instalasi berhasil.");
             }
             else
             {
-                lbl_msg.Text = T("安装失败。", "Installation failed.", "Instalasi gagal.");
+                lbl_msg.Text = lang_text("安装失败。", "Installation failed.", "Instalasi gagal.");
             }
         }
         void btn_uninstall_Click(object sender, EventArgs e)
@@ -89,7 +89,7 @@ namespace new_ui_ins
             List<string> inUse = cd_files.DeletePrintersIcon(checkedPrinters);
             if (inUse.Count > 0)
             {
-                lbl_msg.Text = T("打印机正在打印：", "Printers still have print jobs: ", "Printer masih mencetak: ") + string.Join(", ", inUse);
+                lbl_msg.Text = lang_text("打印机正在打印：", "Printers still have print jobs: ", "Printer masih mencetak: ") + string.Join(", ", inUse);
                 return;
             }
             cd_files.ClearPrinterInstance(checkedPrinters);
@@ -104,7 +104,7 @@ namespace new_ui_ins
             }
             cd_files.del_shortcut_autostart(DP_MP_3025DNW.usb_name);
             load_printers();
-            lbl_msg.Text = T("卸载完成。", "Uninstallation completed.", "Pencopotan selesai.");
+            lbl_msg.Text = lang_text("卸载完成。", "Uninstallation completed.", "Pencopotan selesai.");
         }
     }
 }

@@ -6,7 +6,7 @@ namespace gardeto
     class net_status
     {
         /// <summary>
-        /// The host address of the printer's TCP/IP port, "" when it has none.
+        /// The host address of the printer's TCP/IP port, "" when it has no such port.
         /// </summary>
         public static string get_hostaddress_from_name(string name)
         {
@@ -18,7 +18,7 @@ namespace gardeto
                 {
                     if (portname.Equals((string)port.GetPropertyValue("Name"), StringComparison.OrdinalIgnoreCase))
                     {
-                        return (string)port.GetPropertyValue("HostAddress") ?? "";
+                        return (string)port.GetPropertyValue("HostAddress");
                     }
                 }
             }

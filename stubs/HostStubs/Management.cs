@@ -229,14 +229,13 @@ namespace System.Management
             string className = m.Groups[1].Value;
             Predicate<ManagementObject> filter = Wql.Parse(m.Groups[2].Value);
             bool creation = string.Equals(query.EventClassName, "__InstanceCreationEvent", StringComparison.OrdinalIgnoreCase);
-            TimeSpan interval = query.WithinInterval > TimeSpan.Zero ? query.WithinInterval : TimeSpan.FromSeconds(1);
             Stop();
             stopping.Reset();
             Func<HashSet<string>> keys = () => new HashSet<string>(Wql.Query(className, filter).Select(mo => mo.Key));
             HashSet<string> seen = keys();
             thread = new Thread(() =>
             {
-                while (!stopping.WaitOne(interval))
+                while (!stopping.WaitOne(query.WithinInterval))
                 {
                     HashSet<string> now;
                     try

@@ -29,7 +29,7 @@ namespace IWshRuntimeLibrary
         public string IconLocation { get; set; } = "";
         public int WindowStyle { get; set; } = 1;
 
-        // Reads the values back from an existing shortcut file.
+        // Reads the target back from an existing shortcut file.
         public WshShortcut(string path)
         {
             this.path = path;
@@ -37,30 +37,15 @@ namespace IWshRuntimeLibrary
             foreach (string line in lines)
             {
                 string[] pair = line.Split(new[] { '=' }, 2);
-                string name = pair[0].Trim();
-                string value = pair.Length == 2 ? pair[1].Trim() : "";
-                if (name == "TargetPath")
+                if (pair[0].Trim() == "TargetPath" && pair.Length == 2)
                 {
-                    TargetPath = value;
-                }
-                else if (name == "IconLocation")
-                {
-                    IconLocation = value;
-                }
-                else if (name == "WindowStyle" && int.TryParse(value, out int style))
-                {
-                    WindowStyle = style;
+                    TargetPath = pair[1].Trim();
                 }
             }
         }
 
-        // Overwrites the file even if it was marked read-only.
         public void Save()
         {
-            if (File.Exists(path) && (File.GetAttributes(path) & FileAttributes.ReadOnly) != 0)
-            {
-                File.SetAttributes(path, File.GetAttributes(path) & ~FileAttributes.ReadOnly);
-            }
             string text = "TargetPath=" + TargetPath + "\nIconLocation=" + IconLocation + "\nWindowStyle=" + WindowStyle + "\n";
             File.WriteAllText(path, text, new UTF8Encoding(false));
         }

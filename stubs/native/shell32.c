@@ -11,14 +11,14 @@
 void *ShellExecute(void *hwnd, const char *op, const char *file, const char *params,
                    const char *dir, int show)
 {
-    char path[4096], full[PATH_MAX], wd[4096] = "", *argv[4];
+    char path[4096], full[PATH_MAX], wd[4096] = "", *argv[3];
     struct stat st;
     sigset_t none;
     size_t n;
     pid_t pid;
     int i = 0;
 
-    (void)hwnd, (void)op, (void)show;
+    (void)hwnd, (void)op, (void)params, (void)show;
     host_path(file, path, sizeof path);
     if (!*path || !realpath(path, full))
         return (void *)2;
@@ -28,12 +28,8 @@ void *ShellExecute(void *hwnd, const char *op, const char *file, const char *par
     if (n > 4 && !strcasecmp(full + n - 4, ".exe"))
         argv[i++] = "mono";
     argv[i++] = full;
-    if (params && *params)
-        argv[i++] = (char *)params;
     argv[i] = NULL;
-    if ((pid = fork()) < 0)
-        return (void *)8;               /* SE_ERR_OOM */
-    if (pid == 0) {                     /* double fork: the program is nobody's zombie */
+    if ((pid = fork()) == 0) {          /* double fork: the program is nobody's zombie */
         if (fork() == 0) {
             setsid();
             sigemptyset(&none);
@@ -45,7 +41,7 @@ void *ShellExecute(void *hwnd, const char *op, const char *file, const char *par
         }
         _exit(0);
     }
-    while (waitpid(pid, NULL, 0) < 0 && errno == EINTR)
+    while (pid > 0 && waitpid(pid, NULL, 0) < 0 && errno == EINTR)
         ;
     return (void *)42;
 }
