@@ -27,12 +27,12 @@ public class WindowTests
     }
 
     /// <summary>
-    /// Starts the program as Program.Main does, clicks its one button and returns the window's
-    /// report; the window is closed after.
+    /// Starts the program as Program.Main does, unchecks the listed printer named, clicks its
+    /// one button and returns the window's report; the window is closed after.
     /// </summary>
-    static string Click(params string[] args)
+    static string Click(string arg = null, string uncheck = null)
     {
-        Thread main = new Thread(() => StartupTests.Main(args));
+        Thread main = new Thread(() => StartupTests.Main(arg == null ? new string[0] : new[] { arg }));
         main.SetApartmentState(ApartmentState.STA);
         main.Start();
         Form form = null;
@@ -40,6 +40,11 @@ public class WindowTests
         Assert.NotNull(form);
         string report = (string)form.Invoke(new Func<string>(() =>
         {
+            if (uncheck != null)
+            {
+                CheckedListBox list = form.Controls.OfType<CheckedListBox>().Single();
+                list.SetItemChecked(list.Items.IndexOf(uncheck), false);
+            }
             form.Controls.OfType<Button>().Single().PerformClick();
             return form.Controls.OfType<Label>().Single().Text;
         }));
@@ -89,8 +94,8 @@ public class WindowTests
         File.Delete(Desktop + G_para.startmanu_scanner_name_en);
     }
 
-    const string Printers = "[usb]\nDeviceID=DP-MP-3025-DNW\nName=DP-MP-3025-DNW\nDriverName=DP-MP-3025-DNW\nPortName=USB001\n" +
-        "[net]\nDeviceID=Office\nName=Office\nDriverName=DP-MP-3025-DNW_NET\nPortName=192.168.1.20\n";
+    const string Office = "[net]\nDeviceID=Office\nName=Office\nDriverName=DP-MP-3025-DNW_NET\nPortName=192.168.1.20\n";
+    const string Printers = "[usb]\nDeviceID=DP-MP-3025-DNW\nName=DP-MP-3025-DNW\nDriverName=DP-MP-3025-DNW\nPortName=USB001\n" + Office;
 
     [Fact]
     public void Uninstall_removes_the_checked_printers_their_drivers_and_files_then_what_the_manager_installed()
@@ -98,7 +103,8 @@ public class WindowTests
         cd_files.reg_install();
         cd_files.create_shortcut_autostart(DP_MP_3025DNW.usb_name, false);
         Host.MakeFile(G_para.files_folder + G_para.SMDDAT);
-        Host.Wmi("Win32_Printer", Printers);
+        Host.Wmi("Win32_Printer", Printers + "[m]\nDeviceID=MP3050DN\nName=MP3050DN\nDriverName=MP3050DN\nPortName=USB002\n" +
+            "[lab]\nDeviceID=Lab\nName=Lab\nDriverName=DP-MP-3025-DNW_NET\nPortName=192.168.1.21\n");
         Registry.LocalMachine.CreateSubKey("SYSTEM\\ControlSet001\\Enum\\USB\\VID_356C&PID_00AB\\A1").Close();
         Registry.LocalMachine.CreateSubKey("SYSTEM\\ControlSet001\\Enum\\USBPRINT\\DP-MP-3025-DNW\\C1").Close();
         Host.MakeFile("\\INF\\oem1.inf", "Class=Printer\n\"DP-MP-3025-DNW\"=x\n\"DP-MP-3025-DNW_NET\"=y\n");
@@ -110,25 +116,37 @@ public class WindowTests
             Host.MakeFile(dir + "MP3050DN_UI.dll");
         }
 
-        Assert.Equal("Uninstallation completed.", Click());
+        // Office stays, and with it the network driver and files that Lab, removed, shares; the
+        // USB printers of both models go with their drivers and files.
+        Assert.Equal("Uninstallation completed.", Click(uncheck: "Office (192.168.1.20)"));
 
-        // The network queue goes; the USB queue is removed with its device, which pnputil does.
-        Assert.DoesNotContain("Office", Host.WmiText("Win32_Printer"));
+        Assert.Contains("Office", Host.WmiText("Win32_Printer"));
+        Assert.DoesNotContain("Lab", Host.WmiText("Win32_Printer"));
         string log = Host.Log();
         Assert.Contains("pnputil /remove-device USB\\VID_356C&PID_00AB\\A1", log, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("pnputil /remove-device USBPRINT\\DP-MP-3025-DNW\\C1", log, StringComparison.OrdinalIgnoreCase);
-        Assert.Contains("pnputil /delete-driver oem1.inf /uninstall /force", log);
-        Assert.Contains("pnputil /delete-driver oem2.inf /uninstall /force", log);
         Assert.Contains("rundll32 printui.dll,PrintUIEntry /q /dd /m DP-MP-3025-DNW /K /h Windows x64 /v 3", log);
-        Assert.Contains("rundll32 printui.dll,PrintUIEntry /q /dd /m DP-MP-3025-DNW_NET /K /h Windows NT x86 /v 3", log);
+        Assert.Contains("rundll32 printui.dll,PrintUIEntry /q /dd /m MP3050DN /K /h Windows NT x86 /v 3", log);
+        Assert.DoesNotContain("DP-MP-3025-DNW_NET", log);
+        Assert.DoesNotContain("/delete-driver", log);
         foreach (string dir in G_para.path_uni)
         {
-            Assert.Equal(new[] { "MP3050DN_UI.dll" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+            Assert.Equal(new[] { "DP-MP-3025-DNWN_NET.dll" }, Directory.GetFiles(dir).Select(Path.GetFileName));
         }
         Assert.True(File.Exists(StartMenu + G_para.startmanu_scanner_name));
 
-        Host.Wmi("Win32_Printer", "");
+        // The USB queues went with their devices, which pnputil removes.
+        Host.Wmi("Win32_Printer", Office);
         Assert.Equal("Uninstallation completed.", Click());
+        Assert.DoesNotContain("Office", Host.WmiText("Win32_Printer"));
+        log = Host.Log();
+        Assert.Contains("rundll32 printui.dll,PrintUIEntry /q /dd /m DP-MP-3025-DNW_NET /K /h Windows NT x86 /v 3", log);
+        Assert.Contains("pnputil /delete-driver oem1.inf /uninstall /force", log);
+        Assert.Contains("pnputil /delete-driver oem2.inf /uninstall /force", log);
+        foreach (string dir in G_para.path_uni)
+        {
+            Assert.Empty(Directory.GetFiles(dir));
+        }
         Assert.False(Directory.Exists(StartMenu));
         Assert.Null(Registry.LocalMachine.OpenSubKey(G_para.reg_uninstall + G_para.ins_name));
         Assert.False(File.Exists(G_para.files_folder + G_para.SMDDAT));

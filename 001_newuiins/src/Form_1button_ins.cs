@@ -96,11 +96,14 @@ namespace new_ui_ins
             cd_files.ClearPrintersDriver(checkedPrinters, installed);
             cd_files.ClearPrinterINF(checkedPrinters, installed);
             cd_files.ClearScannerINF(checkedPrinters, installed, DP_MP_3025DNW.usb_name);
-            // Driver files are deleted once for each kind of printer removed: 0 USB, 1 network,
-            // 2 WLAN, read from the port as printers.get_printers_installed reads it.
-            foreach (byte tt in checkedPrinters.Select(p => p.PortName.Contains("USB") ? 0 : p.PortName.StartsWith("TE") || printers.check_if_ip(p.PortName) ? 1 : 2).Distinct())
+            // Driver files are deleted once for each model and kind of printer removed (0 USB,
+            // 1 network, 2 WLAN, read from the port as printers.get_printers_installed reads it)
+            // that no printer left installed still has.
+            Func<cd_files.PrinterInfo, Tuple<byte, string>> files_of = p => Tuple.Create((byte)(p.PortName.Contains("USB") ? 0 : p.PortName.StartsWith("TE") || printers.check_if_ip(p.PortName) ? 1 : 2), p.DriverName.Replace("_NET", ""));
+            List<Tuple<byte, string>> kept = installed.Except(checkedPrinters).Select(files_of).ToList();
+            foreach (var files in checkedPrinters.Select(files_of).Distinct().Where(f => !kept.Contains(f)))
             {
-                cd_files.del_driver_files(tt, DP_MP_3025DNW.usb_name);
+                cd_files.del_driver_files(files.Item1, files.Item2);
             }
             cd_files.del_shortcut_autostart(DP_MP_3025DNW.usb_name);
             load_printers();

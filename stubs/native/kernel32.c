@@ -2,23 +2,36 @@
    functions GetPrivateProfileString and WritePrivateProfileString, and OutputDebugString.
    Strings arrive as UTF-8; file names are Windows paths (see hostpath.h). */
 #include "hostpath.h"
+#include <iconv.h>
 
 #define BOM "\xEF\xBB\xBF"
 
-/* The whole file as a NUL-terminated string, or NULL when it cannot be read. */
+/* The whole file as a NUL-terminated UTF-8 string, or NULL when it cannot be read. A file
+   that starts with the UTF-16LE byte-order mark is Unicode, as Windows reads it. */
 static char *slurp(const char *path)
 {
     FILE *f = fopen(path, "rb");
-    char *b = NULL;
-    long n;
+    char *b = NULL, *u, *in, *out;
+    long n = 0;
+    size_t left, room;
+    iconv_t cd;
 
     if (!f)
         return NULL;
     if (fseek(f, 0, SEEK_END) == 0 && (n = ftell(f)) >= 0 && (b = malloc(n + 1))) {
         rewind(f);
-        b[fread(b, 1, n, f)] = 0;
+        b[n = fread(b, 1, n, f)] = 0;
     }
     fclose(f);
+    if (b && n >= 2 && !memcmp(b, "\xFF\xFE", 2) && (u = malloc(n * 2 + 1))) {
+        cd = iconv_open("UTF-8", "UTF-16LE");
+        in = b + 2, out = u, left = n - 2, room = n * 2;
+        iconv(cd, &in, &left, &out, &room);
+        iconv_close(cd);
+        *out = 0;
+        free(b);
+        b = u;
+    }
     return b;
 }
 
