@@ -13,8 +13,9 @@ namespace gardeto
             try
             {
                 string portname = printers.get_portname_from_deviceid(name);
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_TCPIPPrinterPort");
-                foreach (ManagementObject port in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_TCPIPPrinterPort"))
+                using (ManagementObjectCollection ports = searcher.Get())
+                foreach (ManagementObject port in ports)
                 {
                     if (portname.Equals((string)port.GetPropertyValue("Name"), StringComparison.OrdinalIgnoreCase))
                     {

@@ -251,9 +251,8 @@ namespace gardeto
                 result = false;
                 //查询打印机当前状态
                 string printerStatusQuery = "select * from win32_printjob";
-                ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery);
-                ManagementObjectCollection records = psearcher.Get();
-
+                using (ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery))
+                using (ManagementObjectCollection records = psearcher.Get())
                 foreach (ManagementObject record in records)
                 {
                     string driverName = (string)record.GetPropertyValue("DriverName");
@@ -295,9 +294,8 @@ namespace gardeto
                 result = false;
                 //查询打印机当前状态
                 string printerStatusQuery = "select * from win32_printjob";
-                ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery);
-                ManagementObjectCollection records = psearcher.Get();
-
+                using (ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery))
+                using (ManagementObjectCollection records = psearcher.Get())
                 foreach (ManagementObject record in records)
                 {
                     string driverName = (string)record.GetPropertyValue("DriverName");
@@ -336,9 +334,8 @@ namespace gardeto
                 result = false;
                 //查询打印机当前状态
                 string printerStatusQuery = "select * from win32_printjob";
-                ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery);
-                ManagementObjectCollection records = psearcher.Get();
-
+                using (ManagementObjectSearcher psearcher = new ManagementObjectSearcher(printerStatusQuery))
+                using (ManagementObjectCollection records = psearcher.Get())
                 foreach (ManagementObject record in records)
                 {
                     // Takes the printer part of "printer, jobId". Any job whose printer name
@@ -435,6 +432,8 @@ namespace gardeto
                 ManagementObjectCollection printerQuery = searcher.Get();
                 List<string> devicelist = func.IniGetDeviceList();
                 portname = "";
+                using (searcher)
+                using (printerQuery)
                 foreach (ManagementObject printer in printerQuery)
                 {
                     portname = ((string)printer.GetPropertyValue("PortName"));
@@ -456,9 +455,10 @@ namespace gardeto
             {
                 // A missing key makes OpenSubKey return null, and the exception that follows
                 // returns the empty array.
-                RegistryKey delKey = Registry.LocalMachine.OpenSubKey(key);
-
-                value = delKey.GetSubKeyNames();
+                using (RegistryKey delKey = Registry.LocalMachine.OpenSubKey(key))
+                {
+                    value = delKey.GetSubKeyNames();
+                }
 
             }
             catch (Exception)
@@ -472,8 +472,11 @@ namespace gardeto
         {
             try
             {
-                bool value = false; RegistryKey delKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyall);
-                string[] rssd2 = delKey.GetValueNames();
+                bool value = false; string[] rssd2;
+                using (RegistryKey delKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyall))
+                {
+                    rssd2 = delKey.GetValueNames();
+                }
                 for (var i = 0; i < rssd2.Length; i++)
                 {
                     // Value names are compared without case. A missing key returns false.
@@ -615,10 +618,12 @@ namespace gardeto
         {
             try
             {
-                RegistryKey delKey = Registry.LocalMachine.OpenSubKey(key);
-                // Returns "" when the key or the value is missing.
-                string value = delKey.GetValue(subkey).ToString();
-                return value;
+                using (RegistryKey delKey = Registry.LocalMachine.OpenSubKey(key))
+                {
+                    // Returns "" when the key or the value is missing.
+                    string value = delKey.GetValue(subkey).ToString();
+                    return value;
+                }
             }
             catch (Exception)
             {

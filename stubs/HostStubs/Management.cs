@@ -83,7 +83,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Syntax = new Regex(@"^\s*select\s+(?:\*|\w+(?:\s*,\s*\w+)*)\s+from\s+(\w+)(?:\s+where\s+(.*))?$", Wql.Options);
 
@@ -108,10 +108,15 @@ namespace System.Management
             Predicate<ManagementObject> filter = Wql.Parse(m.Groups[2].Value);
             return new ManagementObjectCollection(() => Wql.Query(m.Groups[1].Value, filter));
         }
+
+        // Holds nothing to release: each Get reads the class file anew.
+        public void Dispose()
+        {
+        }
     }
 
     // Every enumeration and every Count runs the query again.
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly Func<List<ManagementObject>> run;
 
@@ -123,6 +128,10 @@ namespace System.Management
         public int Count => run().Count;
 
         public IEnumerator GetEnumerator() => run().GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject
