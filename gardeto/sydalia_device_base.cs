@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using G = gardeto.AppState;
 
 namespace gardeto
 {
@@ -21,7 +20,7 @@ namespace gardeto
         public static string usb_drum = "GetDrumTonerRemain?";
     }
     /// <summary>
-    /// Wraps the native USB driver and keeps polling state in G between calls.
+    /// Wraps the native USB driver and keeps polling state in AppState between calls.
     /// </summary>
     class usb_status
     {
@@ -52,7 +51,7 @@ namespace gardeto
         public static extern IntPtr SYDALIA_get_drum_timeout([In, MarshalAs(UnmanagedType.LPStr)] string pid, [MarshalAs(UnmanagedType.LPStr)] String vid, [MarshalAs(UnmanagedType.LPStr)] string dru, [MarshalAs(UnmanagedType.LPStr)] string devid, Int32 timo);
 
         /// <summary>
-        /// Returns a "code,text" status string. It shares the G state with the device-id overload,
+        /// Returns a "code,text" status string. It shares the AppState values with the device-id overload,
         /// so both feed the same counters.
         /// </summary>
         public static string get_status(string vid, string pid, string sta)
@@ -62,14 +61,14 @@ namespace gardeto
             {
                 // A pending USB reset clears the sleep latch once and is consumed, so the device
                 // is polled again on this call.
-                if (G.usbReset)
+                if (AppState.usbReset)
                 {
-                    G.SleepStatus = false;
-                    G.usbReset = false;
+                    AppState.SleepStatus = false;
+                    AppState.usbReset = false;
                 }
                 // Once asleep, the device is not queried at all and a fixed sleep status is
-                // returned. Only a G.usbReset request ends this state.
-                if (G.SleepStatus)
+                // returned. Only an AppState.usbReset request ends this state.
+                if (AppState.SleepStatus)
                 {
                     return "2009,Sleep";
                 }
@@ -81,37 +80,37 @@ namespace gardeto
                     s2 = s.Split(',')[0];
                     // Sleep is latched only when sleep mode is enabled and the reply code before
                     // the first comma is 2009.
-                    if (s2.Equals("2009") && G.SleepMode == true)
+                    if (s2.Equals("2009") && AppState.SleepMode == true)
                     {
-                        G.SleepStatus = true;
+                        AppState.SleepStatus = true;
                     }
                 }
                 if (s.Equals("DEVICE_ERROR"))
                 {
-                    // Consecutive DEVICE_ERROR replies are counted in G.initeTime. The first two
-                    // leave the previous G.status in place, and the third reports a connection
+                    // Consecutive DEVICE_ERROR replies are counted in AppState.initeTime. The first two
+                    // leave the previous AppState.status in place, and the third reports a connection
                     // failure. So a brief glitch does not flip the displayed state.
-                    if (G.initeTime >= 2)
+                    if (AppState.initeTime >= 2)
                     {
-                        G.status = "4444,Connecion_Failed";
+                        AppState.status = "4444,Connecion_Failed";
                     }
                     else
                     {
-                        G.initeTime++;
+                        AppState.initeTime++;
                     }
                 }
                 else
                 {
                     // Any reply other than DEVICE_ERROR resets the error count and becomes the
                     // reported status verbatim.
-                    G.initeTime = 0;
-                    G.status = s;
+                    AppState.initeTime = 0;
+                    AppState.status = s;
                 }
-                return G.status;
+                return AppState.status;
             }
             catch (Exception ex)
             {
-                // An exception returns DEVICE_ERROR directly, without touching G.status or the
+                // An exception returns DEVICE_ERROR directly, without touching AppState.status or the
                 // error count.
                 return "DEVICE_ERROR";
             }
@@ -125,9 +124,9 @@ namespace gardeto
             {
                 // While asleep the device is not queried, and the cached level from the last
                 // successful read is returned.
-                if (G.SleepStatus)
+                if (AppState.SleepStatus)
                 {
-                    return G.drum;
+                    return AppState.drum;
                 }
                 IntPtr pp = SYDALIA_get_drum(pid, vid, dru);
                 s = Marshal.PtrToStringAnsi(pp);
@@ -138,22 +137,22 @@ namespace gardeto
                     int index = s.LastIndexOf(';');
                     int index2 = s.LastIndexOf('=');
                     // If the last '=' comes after the last ';', as in "x;y=3", nothing is parsed
-                    // and the previous G.drum is kept.
+                    // and the previous AppState.drum is kept.
                     if (index2 < index)
                     {
                         ss = s.Substring(index2 + 1, index - index2 - 1);
-                        G.drum = ss;
+                        AppState.drum = ss;
                     }
                 }
-                else if (G.initeTime >= 2)
+                else if (AppState.initeTime >= 2)
                 {
-                    G.drum = "0";
+                    AppState.drum = "0";
                 }
-                return G.drum;
+                return AppState.drum;
             }
             catch (Exception ex)
             {
-                // An exception returns "0" but leaves G.drum unchanged, so the next normal call
+                // An exception returns "0" but leaves AppState.drum unchanged, so the next normal call
                 // can return the cached value again.
                 return "0";
             }
@@ -167,19 +166,19 @@ namespace gardeto
             string s = "";
             try
             {
-                if (G.usbReset)
+                if (AppState.usbReset)
                 {
-                    G.SleepStatus = false;
-                    G.usbReset = false;
+                    AppState.SleepStatus = false;
+                    AppState.usbReset = false;
                 }
-                if (G.SleepStatus)
+                if (AppState.SleepStatus)
                 {
                     return "2009,Sleep";
                 }
                 IntPtr pp = IntPtr.Zero;
-                // When G.deviceLX is set, the timeout variant is used with -1 as its timeout
+                // When AppState.deviceLX is set, the timeout variant is used with -1 as its timeout
                 // argument. Otherwise the plain device-id variant is used.
-                if (G.deviceLX)
+                if (AppState.deviceLX)
                 {
                     pp = SYDALIA_get_status_timeout(pid, vid, sta, did, -1);
                 }
@@ -192,30 +191,30 @@ namespace gardeto
                 if (s.Contains(','))
                 {
                     s2 = s.Split(',')[0];
-                    if (s2.Equals("2009") && G.SleepMode == true)
+                    if (s2.Equals("2009") && AppState.SleepMode == true)
                     {
-                        G.SleepStatus = true;
+                        AppState.SleepStatus = true;
                     }
                 }
                 if (s.Equals("DEVICE_ERROR"))
                 {
                     // Same three-strike rule as the two-argument overload: two errors keep the
                     // previous status, and the third reports a connection failure.
-                    if (G.initeTime >= 2)
+                    if (AppState.initeTime >= 2)
                     {
-                        G.status = "4444,Connecion_Failed";
+                        AppState.status = "4444,Connecion_Failed";
                     }
                     else
                     {
-                        G.initeTime++;
+                        AppState.initeTime++;
                     }
                 }
                 else
                 {
-                    G.initeTime = 0;
-                    G.status = s;
+                    AppState.initeTime = 0;
+                    AppState.status = s;
                 }
-                return G.status;
+                return AppState.status;
             }
             catch (Exception ex)
             {
@@ -224,7 +223,7 @@ namespace gardeto
         }
 
         /// <summary>
-        /// Overload for a specific device id. It shares G.drum and the sleep cache with the
+        /// Overload for a specific device id. It shares AppState.drum and the sleep cache with the
         /// two-argument version.
         /// </summary>
         public static string get_drum(string vid, string pid, string dru, string did)
@@ -233,12 +232,12 @@ namespace gardeto
             string ss = "0";
             try
             {
-                if (G.SleepStatus)
+                if (AppState.SleepStatus)
                 {
-                    return G.drum;
+                    return AppState.drum;
                 }
                 IntPtr pp = IntPtr.Zero;
-                if (G.deviceLX)
+                if (AppState.deviceLX)
                 {
                     pp = SYDALIA_get_drum_timeout(pid, vid, dru, did, -1);
                 }
@@ -254,14 +253,14 @@ namespace gardeto
                     if (index2 < index)
                     {
                         ss = s.Substring(index2 + 1, index - index2 - 1);
-                        G.drum = ss;
+                        AppState.drum = ss;
                     }
                 }
-                else if (G.initeTime >= 2)
+                else if (AppState.initeTime >= 2)
                 {
-                    G.drum = "0";
+                    AppState.drum = "0";
                 }
-                return G.drum;
+                return AppState.drum;
             }
             catch (Exception ex)
             {
