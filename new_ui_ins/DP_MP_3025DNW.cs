@@ -14,7 +14,7 @@ namespace new_ui_ins
         public static string usb_name = "DP-MP-3025-DNW";
         public static string dev_pid = "00AB";
         public static string dev_vid = "356C";
-        public static string domian_pre = "TE3F";
+        public static string domain_pre = "TE3F";
         public static string print_hardwareId = "DP-MP-3025-DNW";
         /// <summary>
         /// Duplicates dev_vid and dev_pid in the USB hardware-ID form "VID_xxxx&amp;PID_xxxx". Edit
@@ -33,7 +33,7 @@ namespace new_ui_ins
         public static string usb_name = "MP3050DN";
         public static string dev_pid = "0101";
         public static string dev_vid = "356C";
-        public static string domian_pre = "TE07";
+        public static string domain_pre = "TE07";
         /// <summary>
         /// Here print_hardwareId differs from usb_name by an "AS" prefix. For DP_MP_3025DNW the two
         /// are identical.
@@ -48,7 +48,7 @@ namespace new_ui_ins
         public static string usb_name = "MP3056DN";
         public static string dev_pid = "0066";
         public static string dev_vid = "356C";
-        public static string domian_pre = "TE2F";
+        public static string domain_pre = "TE2F";
         public static string print_hardwareId = "ASMP3056DN";
         public static string vid_pid = "VID_356C&PID_0066"; //probidvendid
         public static string scan_twain_folder = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\twain_32\MP3056DN\";
@@ -63,7 +63,7 @@ namespace new_ui_ins
         /// one VID for all models.
         /// </summary>
         public static string dev_vid = "0EFD";
-        public static string domian_pre = "TE08";
+        public static string domain_pre = "TE08";
         public static string print_hardwareId = "ASOEM3000DN";
         public static string vid_pid = "VID_0EFD&PID_002D"; //probidvendid
         public static string scan_twain_folder = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\twain_32\OEM3000DN\";
@@ -74,7 +74,7 @@ namespace new_ui_ins
         public static string usb_name = "MP3050DN-M";
         public static string dev_pid = "003A";
         public static string dev_vid = "356C";
-        public static string domian_pre = "TE06";
+        public static string domain_pre = "TE06";
         public static string print_hardwareId = "ASMP3050DN-M";
         public static string vid_pid = "VID_356C&PID_003A"; //probidvendid
         public static string scan_twain_folder = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\twain_32\MP3050DN-M\";
@@ -85,7 +85,7 @@ namespace new_ui_ins
         public static string usb_name = "MP3050DNW-M";
         public static string dev_pid = "003F";
         public static string dev_vid = "356C";
-        public static string domian_pre = "TE03";
+        public static string domain_pre = "TE03";
         public static string print_hardwareId = "ASMP3050DNW-M";
         public static string vid_pid = "VID_356C&PID_003F"; //probidvendid
         public static string scan_twain_folder = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\twain_32\MP3050DNW-M\";

@@ -23,7 +23,7 @@ namespace new_ui_ins
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern void OutputDebugString(string lpOutputString);
         [DllImport("shell32.dll")]
-        static extern IntPtr ShellExecute(IntPtr hwnd, string s1, string s2, string s3, string s4, int showw);
+        static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
         /// <summary>
         /// One printer queue as seen by WMI. For merged USB entries, PortName holds several ports
         /// separated by "/".
@@ -45,28 +45,28 @@ namespace new_ui_ins
         /// <summary>
         /// 验证IP地址
         /// </summary>
-        public static bool check_ip_ok(string ipip)
+        public static bool check_ip_ok(string ip)
         {
             try
             {
                 // Each part must be digits only. This rejects signs, spaces and empty parts such
                 // as "1..2.3".
                 Regex r = new Regex(@"^[0-9]\d*$");
-                if (!ipip.Contains(".")) return false;
-                string[] ipipp = ipip.Split('.');
+                if (!ip.Contains(".")) return false;
+                string[] ip_parts = ip.Split('.');
                 // Exactly four dotted parts are required, so "1.2.3" and "1.2.3.4.5" fail.
-                if (4 != ipipp.Length) return false;
-                if (!r.IsMatch(ipipp[0])) return false;
-                if (!r.IsMatch(ipipp[1])) return false;
-                if (!r.IsMatch(ipipp[2])) return false;
-                if (!r.IsMatch(ipipp[3])) return false;
+                if (4 != ip_parts.Length) return false;
+                if (!r.IsMatch(ip_parts[0])) return false;
+                if (!r.IsMatch(ip_parts[1])) return false;
+                if (!r.IsMatch(ip_parts[2])) return false;
+                if (!r.IsMatch(ip_parts[3])) return false;
                 // Convert.ToInt16 throws for values above 32767, and the catch returns false.
                 // Values from 256 to 32767 fail the range test, so any part outside 0 to 255 is
                 // rejected. Leading zeros pass, so "010" is read as 10.
-                if (Convert.ToInt16(ipipp[0]) > 255 || Convert.ToInt16(ipipp[0]) < 0) return false;
-                if (Convert.ToInt16(ipipp[1]) > 255 || Convert.ToInt16(ipipp[1]) < 0) return false;
-                if (Convert.ToInt16(ipipp[2]) > 255 || Convert.ToInt16(ipipp[2]) < 0) return false;
-                if (Convert.ToInt16(ipipp[3]) > 255 || Convert.ToInt16(ipipp[3]) < 0) return false;
+                if (Convert.ToInt16(ip_parts[0]) > 255 || Convert.ToInt16(ip_parts[0]) < 0) return false;
+                if (Convert.ToInt16(ip_parts[1]) > 255 || Convert.ToInt16(ip_parts[1]) < 0) return false;
+                if (Convert.ToInt16(ip_parts[2]) > 255 || Convert.ToInt16(ip_parts[2]) < 0) return false;
+                if (Convert.ToInt16(ip_parts[3]) > 255 || Convert.ToInt16(ip_parts[3]) < 0) return false;
                 return true;
             }
             catch (Exception)
@@ -269,7 +269,7 @@ namespace new_ui_ins
         {
             try
             {
-                List<string> shortcutfile = new List<string>(); shortcutfile.Clear();
+                List<string> shortcutfile = new List<string>();
 
                 string[] names = Directory.GetFiles(dirlnk, "*.lnk");
                 foreach (string name in names)
@@ -327,7 +327,7 @@ namespace new_ui_ins
         {
             try
             {
-                List<string> delfile = new List<string>(); delfile.Clear();
+                List<string> delfile = new List<string>();
 
                 string[] names = Directory.GetFiles(dirlnk, "*.lnk");
                 foreach (string name in names)
@@ -636,18 +636,18 @@ namespace new_ui_ins
                     FindShortCutAndDeleteAndReCreate(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms) + G_para.startmanu_folder_name, G_para.wlanSet_destfolder + "DP-MP-3025-DNW_WlanSet.exe", "", "", false);
                     FindShortCutAndDeleteAndReCreate(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), G_para.scan_destfolder + "DP-MP-3025-DNW_Scanner.exe", "", "", false);
                 }
-                var find11 = false;
-                var find12 = false;
+                var find_usb = false;
+                var find_net = false;
                 foreach (System.Management.ManagementObject mo in moc)
                 {
                     string drivername = (string)mo.GetPropertyValue("DriverName");
                     if (drivername.Equals(DP_MP_3025DNW.usb_name))
                     {
-                        find11 = true;
+                        find_usb = true;
                     }
                     if (drivername.Equals(DP_MP_3025DNW.usb_name + "_NET"))
                     {
-                        find12 = true;
+                        find_net = true;
                     }
                 }
                 try
@@ -655,12 +655,12 @@ namespace new_ui_ins
                     // Each TWAIN data source file is removed only when no printer with the
                     // matching driver remains: the USB .ds for the plain driver name, and the net
                     // .ds for the _NET variant.
-                    if (System.IO.File.Exists(DP_MP_3025DNW.scan_twain_folder + "eFax_USB.ds") && !find11)
+                    if (System.IO.File.Exists(DP_MP_3025DNW.scan_twain_folder + "eFax_USB.ds") && !find_usb)
                     {
                         System.IO.File.SetAttributes(DP_MP_3025DNW.scan_twain_folder + "eFax_USB.ds", System.IO.FileAttributes.Normal);
                         System.IO.File.Delete(DP_MP_3025DNW.scan_twain_folder + "eFax_USB.ds");
                     }
-                    if (System.IO.File.Exists(DP_MP_3025DNW.scan_twain_folder + "eFax_net.ds") && !find12)
+                    if (System.IO.File.Exists(DP_MP_3025DNW.scan_twain_folder + "eFax_net.ds") && !find_net)
                     {
                         System.IO.File.SetAttributes(DP_MP_3025DNW.scan_twain_folder + "eFax_net.ds", System.IO.FileAttributes.Normal);
                         System.IO.File.Delete(DP_MP_3025DNW.scan_twain_folder + "eFax_net.ds");
@@ -670,14 +670,9 @@ namespace new_ui_ins
                 {
 
                 }
-                var isok = false;
-                if (find11 || find12)
-                {
-                    isok = true;
-                }
                 // The uninstall shortcut stays while this model still has a USB or network
                 // printer, so the user can run the manager again to remove it.
-                if (!isok)
+                if (!(find_usb || find_net))
                 {
                     //删除卸载快捷方式
                     FindShortCutAndDeleteAndReCreate(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms) + G_para.startmanu_folder_name, G_para.files_folder + "DP-MP-3025-DNW Driver Manager.exe", "", "", false);
@@ -726,12 +721,12 @@ namespace new_ui_ins
         /// <summary>
         /// 删除软件驱动文件
         /// </summary>
-        /// <param name="tt">0.USB; 1.Net; 2.WLAN</param>
-        public static bool del_driver_files(byte tt, string selectPrinter_usb_name)
+        /// <param name="port_type">0.USB; 1.Net; 2.WLAN</param>
+        public static bool del_driver_files(byte port_type, string selectPrinter_usb_name)
         {
             try
             {
-                switch (tt)
+                switch (port_type)
                 {
                     case 0:
                         for (int j = 0; j < G_para.path_uni.Length; j++)
@@ -752,7 +747,7 @@ namespace new_ui_ins
                                         // USB files start with the driver name plus "_", and any
                                         // path containing _WLAN is excluded. The WLAN files share
                                         // the same prefix and are only removed by case 2.
-                                        if (fsinfo.Name.StartsWith(selectPrinter_usb_name + "_") && !fsinfo.FullName.ToString().Contains("_WLAN"))
+                                        if (fsinfo.Name.StartsWith(selectPrinter_usb_name + "_") && !fsinfo.FullName.Contains("_WLAN"))
                                         {
                                             // A file in use only skips that file. The remaining
                                             // matches are still attempted.
@@ -811,7 +806,7 @@ namespace new_ui_ins
                                 {
                                     // WLAN files are matched anywhere in the full path, requiring
                                     // both the driver name plus "_" and the _WLAN marker.
-                                    if (fsinfo.FullName.ToString().Contains(selectPrinter_usb_name + "_") && fsinfo.FullName.ToString().Contains("_WLAN"))
+                                    if (fsinfo.FullName.Contains(selectPrinter_usb_name + "_") && fsinfo.FullName.Contains("_WLAN"))
                                     {
                                         try
                                         {
@@ -825,7 +820,7 @@ namespace new_ui_ins
                                 }
                             }
                         }
-                        // Any other tt value deletes nothing and still returns true.
+                        // Any other port_type value deletes nothing and still returns true.
                         break;
                 }
                 return true;
@@ -875,17 +870,15 @@ namespace new_ui_ins
                 if (!start_scan)
                 {
                     //启动扫描
-                    string test = G_para.scan_destfolder + "DP-MP-3025-DNW_Scanner.exe";
                     // ShellExecute opens the program with C:/ as its working directory and show
                     // mode 1, a normal window. Its return value is not checked, so a missing
                     // executable fails silently.
-                    ShellExecute(IntPtr.Zero, "open", test, null, "C:/", 1);
+                    ShellExecute(IntPtr.Zero, "open", G_para.scan_destfolder + "DP-MP-3025-DNW_Scanner.exe", null, "C:/", 1);
                 }
                 if (!start_monitor)
                 {
                     //启动监控
-                    string test2 = G_para.monitor_destfolder + "DP-MP-3025-DNW_monitor.exe";
-                    ShellExecute(IntPtr.Zero, "open", test2, null, "C:/", 1);
+                    ShellExecute(IntPtr.Zero, "open", G_para.monitor_destfolder + "DP-MP-3025-DNW_monitor.exe", null, "C:/", 1);
                 }
             }
             catch (Exception ee)
@@ -898,7 +891,7 @@ namespace new_ui_ins
         {
             List<PrinterInfo> printers = new List<PrinterInfo>();
             ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Printer");
-            string pp = "";
+            string usb_ports = "";
             foreach (ManagementObject printer in search.Get())
             {
                 // DriverName and PortName are dereferenced directly, so a printer with a null
@@ -909,7 +902,7 @@ namespace new_ui_ins
                     // All USB queues for one model are merged into a single entry whose PortName
                     // joins the ports with "/". For example, USB001 and USB002 become
                     // "USB001/USB002".
-                    pp = pp + printer["PortName"].ToString() + "/";
+                    usb_ports = usb_ports + printer["PortName"].ToString() + "/";
                 }else if (driver.Equals(selectedPrinterName + "_NET"))
                 {
                     PrinterInfo info = new PrinterInfo
@@ -920,14 +913,14 @@ namespace new_ui_ins
                     printers.Add(info);
                 }
             }
-            if (pp.Length > 0)
+            if (usb_ports.Length > 0)
             {
                 // The synthetic DeviceID "<model> (USB)" is not a real queue name. A lookup by
                 // this name in DeletePrintersIcon finds no printer.
                 PrinterInfo info = new PrinterInfo
                 {
                     DeviceID = selectedPrinterName + " (USB)",
-                    PortName = pp.Substring(0, pp.Length - 1),
+                    PortName = usb_ports.Substring(0, usb_ports.Length - 1),
                 };
                 printers.Add(info);
             }
@@ -937,7 +930,7 @@ namespace new_ui_ins
             tempArr.RemoveAll(str_eq => str_eq == selectedPrinterName);
             foreach (string name in tempArr)
             {
-                string pp1 = "";
+                string model_usb_ports = "";
                 // search.Get() re-runs the WMI query for every remaining model, so the cost grows
                 // with the size of PrintersMap.
                 foreach (ManagementObject printer in search.Get())
@@ -945,7 +938,7 @@ namespace new_ui_ins
                     var driver = printer["DriverName"].ToString();
                     if (driver.Equals(name))
                     {
-                        pp1 = pp1 + printer["PortName"].ToString() + "/";
+                        model_usb_ports = model_usb_ports + printer["PortName"].ToString() + "/";
                     }else if (driver.Equals(name + "_NET"))
                     {
                         PrinterInfo info = new PrinterInfo
@@ -956,12 +949,12 @@ namespace new_ui_ins
                         printers.Add(info);
                     }
                 }
-                if (pp1.Length > 0)
+                if (model_usb_ports.Length > 0)
                 {
                     PrinterInfo info = new PrinterInfo
                     {
                         DeviceID = name + " (USB)",
-                        PortName = pp1.Substring(0, pp1.Length - 1),
+                        PortName = model_usb_ports.Substring(0, model_usb_ports.Length - 1),
                     };
                     printers.Add(info);
                 }
@@ -1080,7 +1073,7 @@ namespace new_ui_ins
                                 {
                                     if (subkey != null)
                                     {
-                                        (subkey as IDisposable)?.Dispose();
+                                        subkey.Dispose();
                                     }
                                 }
 
@@ -1131,7 +1124,7 @@ namespace new_ui_ins
                                 {
                                     if (subkey != null)
                                     {
-                                        (subkey as IDisposable)?.Dispose();
+                                        subkey.Dispose();
                                     }
                                 }
 
