@@ -65,14 +65,14 @@ namespace gardeto
                 }
                 else
                 {
-                    string sig = string.Empty;
+                    string netPrinterName = string.Empty;
                     ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT Name FROM Win32_Printer WHERE PortName = '" + EscapeWql(netPrintIP) + "'");
                     // If several printers share the port, the last one returned wins.
                     foreach (ManagementObject rs in search.Get())
                     {
-                        sig = (string)rs.GetPropertyValue("Name");
+                        netPrinterName = (string)rs.GetPropertyValue("Name");
                     }
-                    printersourcequery = string.Format("TargetInstance ISA 'Win32_PrintJob' AND TargetInstance.Name LIKE '{0}, %'", EscapeWql(sig));
+                    printersourcequery = string.Format("TargetInstance ISA 'Win32_PrintJob' AND TargetInstance.Name LIKE '{0}, %'", EscapeWql(netPrinterName));
                 }
 
                 // Polls for new print jobs every 200 ms. Deletions below are polled every 500 ms.
@@ -86,13 +86,13 @@ namespace gardeto
                 startWatcher.EventArrived += OnStartPrint;
 
                 {
-                    var querys = new WqlEventQuery()
+                    var stopQuery = new WqlEventQuery()
                     {
                         EventClassName = "__InstanceDeletionEvent",
                         WithinInterval = new TimeSpan(0, 0, 0, 0, 500),
                         Condition = printersourcequery
                     };
-                    stopWatcher = new ManagementEventWatcher(querys);
+                    stopWatcher = new ManagementEventWatcher(stopQuery);
                     stopWatcher.EventArrived += OnStopPrint;
                     //启动监视器监视事件
 
@@ -358,7 +358,7 @@ namespace gardeto
             return result;
         }
         //检查IP地址是否有效
-        public static bool check_if_ip(string ipip)
+        public static bool check_if_ip(string ip)
         {
             try
             {
@@ -367,11 +367,11 @@ namespace gardeto
                 // large for Int16 throws, and the catch returns false. Null input also returns
                 // false.
                 Regex reg = new Regex(@"^[0-9]\d*$");
-                if (!ipip.Contains('.'))
+                if (!ip.Contains('.'))
                 {
                     return false;
                 }
-                string[] iparr = ipip.Split('.');
+                string[] iparr = ip.Split('.');
                 if (4 != iparr.Length)
                     return false;
                 if (!reg.IsMatch(iparr[0]))
@@ -397,13 +397,13 @@ namespace gardeto
             }
         }
         //根据dev id 获取driver name
-        public static string get_drivername_from_deviceid(string drn)
+        public static string get_drivername_from_deviceid(string deviceid)
         {
             try
             {
 
                 var devname = "";
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Printer where deviceid='" + EscapeWql(drn) + "'");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Printer where deviceid='" + EscapeWql(deviceid) + "'");
                 ManagementObjectCollection printerQuery = searcher.Get();
                 // devicelist is read here but the result depends only on the first Win32_Printer
                 // match, or "" when there is none.
@@ -411,7 +411,7 @@ namespace gardeto
                 devname = "";
                 foreach (ManagementObject printer in printerQuery)
                 {
-                    devname = ((string)printer.GetPropertyValue("DriverName"));
+                    devname = (string)printer.GetPropertyValue("DriverName");
                     break;
                 }
                 return devname;
@@ -422,13 +422,13 @@ namespace gardeto
             }
         }
         //根据dev id获取端口名称（USB000/USB999）
-        public static string get_portname_from_deviceid(string drn)
+        public static string get_portname_from_deviceid(string deviceid)
         {
             try
             {
 
                 var portname = "";
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Printer where deviceid='" + EscapeWql(drn) + "'");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Printer where deviceid='" + EscapeWql(deviceid) + "'");
                 ManagementObjectCollection printerQuery = searcher.Get();
                 List<string> devicelist = func.IniGetDeviceList();
                 portname = "";
@@ -436,7 +436,7 @@ namespace gardeto
                 using (printerQuery)
                 foreach (ManagementObject printer in printerQuery)
                 {
-                    portname = ((string)printer.GetPropertyValue("PortName"));
+                    portname = (string)printer.GetPropertyValue("PortName");
 
                     break;
                 }
@@ -472,19 +472,19 @@ namespace gardeto
         {
             try
             {
-                bool value = false; string[] rssd2;
+                bool value = false; string[] valueNames;
                 using (RegistryKey delKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyall))
                 {
-                    rssd2 = delKey.GetValueNames();
+                    valueNames = delKey.GetValueNames();
                 }
-                for (var i = 0; i < rssd2.Length; i++)
+                for (var i = 0; i < valueNames.Length; i++)
                 {
                     // Value names are compared without case. A missing key returns false.
-                    if (rssd2[i].ToUpper().Equals(key.ToUpper()))
+                    if (valueNames[i].ToUpper().Equals(key.ToUpper()))
                     {
                         value = true;
 
-                        i = rssd2.Length + 2;
+                        i = valueNames.Length + 2;
                     }
                 }
                 return value;
@@ -495,35 +495,35 @@ namespace gardeto
             }
         }
         //根据USB端口获取设备路径
-        public static string get_devpath_from_usbport(string drn)
+        public static string get_devpath_from_usbport(string usbport)
         {
             try
             {
                 string value = "";
-                string[] rt = getItemsfromReg(AppState.reg_usb_printer_folder);
-                string value1 = "";
-                if (rt.Length > 0)
+                string[] subkeys = getItemsfromReg(AppState.reg_usb_printer_folder);
+                string portname = "";
+                if (subkeys.Length > 0)
                 {
-                    for (var i = 0; i < rt.Length; i++)
+                    for (var i = 0; i < subkeys.Length; i++)
                     {
                         // Only subkeys whose names contain both "PID_" and "VID_" followed by the
                         // UsbDeviceIds values are checked.
-                        if (rt[i].ToUpper().Contains("PID_" + UsbDeviceIds.dev_pid) && rt[i].ToUpper().Contains("VID_" + UsbDeviceIds.dev_vid))
+                        if (subkeys[i].ToUpper().Contains("PID_" + UsbDeviceIds.dev_pid) && subkeys[i].ToUpper().Contains("VID_" + UsbDeviceIds.dev_vid))
                         {
-                            var uri = AppState.reg_usb_printer_folder + rt[i] + "\\#\\Device Parameters";
+                            var uri = AppState.reg_usb_printer_folder + subkeys[i] + "\\#\\Device Parameters";
                             if (ifExistRegKV(uri, AppState.reg_usb_printer_port))
                             {
                                 // The port number in the registry is formatted as a USB port name,
                                 // for example 1 becomes "USB001". A value that is not a number
                                 // throws and makes the method return "".
-                                value1 = string.Format("USB{0:D3}", Convert.ToInt16(getValuefromReg(uri, AppState.reg_usb_printer_port)));
-                                if (value1.ToUpper().Equals(drn.ToUpper()))
+                                portname = string.Format("USB{0:D3}", Convert.ToInt16(getValuefromReg(uri, AppState.reg_usb_printer_port)));
+                                if (portname.ToUpper().Equals(usbport.ToUpper()))
                                 {
                                     // Returns the DeviceInstance of the matching subkey, or ""
                                     // when nothing matches.
-                                    value = getValuefromReg(AppState.reg_usb_printer_folder + rt[i], "DeviceInstance");
+                                    value = getValuefromReg(AppState.reg_usb_printer_folder + subkeys[i], "DeviceInstance");
                                     // Setting i past the end stops the loop after the first match.
-                                    i = rt.Length + 3;
+                                    i = subkeys.Length + 3;
                                 }
                             }
                         }
@@ -541,7 +541,7 @@ namespace gardeto
         {
             int maxAttempts = 2; // 最大尝试次数
             int attempt = 0;
-            List<string> pottings = new List<string>();
+            List<string> list_printers = new List<string>();
             // Only COMException is retried: at most 2 attempts, 2 s apart. Any other exception
             // stops the loop and returns what was collected so far.
             while (attempt < maxAttempts)
@@ -555,11 +555,11 @@ namespace gardeto
                     foreach (ManagementObject printer in printerQuery)
                     {
 
-                        devname = ((string)printer.GetPropertyValue("DriverName"));
+                        devname = (string)printer.GetPropertyValue("DriverName");
 
-                        var portname = ((string)printer.GetPropertyValue("portName"));
-                        var deviceid = ((string)printer.GetPropertyValue("deviceid"));
-                        string jo = null;
+                        var portname = (string)printer.GetPropertyValue("portName");
+                        var deviceid = (string)printer.GetPropertyValue("deviceid");
+                        string printerName = null;
                         Console.WriteLine("DriverName: {0}", devname);
                         Console.WriteLine("portName: {0}", portname);
 
@@ -574,7 +574,7 @@ namespace gardeto
                                 {
                                     Console.WriteLine("USB: {0}", portname);
                                     Console.WriteLine("Name: {0}", devname);
-                                    jo = deviceid + "(USB)";
+                                    printerName = deviceid + "(USB)";
                                 }
 
                                 else if (portname.StartsWith("TE") || check_if_ip(portname))
@@ -583,21 +583,21 @@ namespace gardeto
                                     Console.WriteLine("Name: {0}", devname);
                                     // 检查网络打印机
                                     //通过WIFI方式连接同款打印机
-                                    jo = devname + "(" + portname + ")";
+                                    printerName = devname + "(" + portname + ")";
                                 }
 
                                 else
                                 {
                                     Console.WriteLine("WLAN: {0}", portname);
                                     Console.WriteLine("Name: {0}", devname);
-                                    jo = devname + "(" + portname + ")";
+                                    printerName = devname + "(" + portname + ")";
                                 }
-                                Console.WriteLine("printerName: {0}", jo);
-                                pottings.Add(jo);
+                                Console.WriteLine("printerName: {0}", printerName);
+                                list_printers.Add(printerName);
                             }
                         }
                     }
-                    return pottings;
+                    return list_printers;
                 }
                 catch (System.Runtime.InteropServices.COMException)
                 {
@@ -611,7 +611,7 @@ namespace gardeto
                     break;
                 }
             }
-            return pottings;
+            return list_printers;
         }
         //从注册表获取子项的值
         public static string getValuefromReg(string key, string subkey)
@@ -621,8 +621,7 @@ namespace gardeto
                 using (RegistryKey delKey = Registry.LocalMachine.OpenSubKey(key))
                 {
                     // Returns "" when the key or the value is missing.
-                    string value = delKey.GetValue(subkey).ToString();
-                    return value;
+                    return delKey.GetValue(subkey).ToString();
                 }
             }
             catch (Exception)
@@ -657,23 +656,23 @@ namespace gardeto
                     // Returns null, not an empty list, when there is no network or no local IPv4
                     // address. An empty list means the query was sent but no known device
                     // answered.
-                    return null; ;
+                    return null;
                 }
-                List<string> ipnowa = getMyIPmsgFormDNS();
-                if (ipnowa.Count == 0)
+                List<string> local_ips = getMyIPmsgFormDNS();
+                if (local_ips.Count == 0)
                 {
                     return null;
                 }
 
                 List<string> printers = new List<string> { };
                 List<string> printersip = new List<string> { };
-                int msgcount = ipnowa.Count;
+                int msgcount = local_ips.Count;
                 // mdns is static and filled by sendMymDNSFrame, so it is cleared before each
                 // search round.
                 mdns.Clear();
                 for (int i = 0; i < msgcount; i++)
                 {
-                    sendMymDNSFrame(ipnowa[i]);
+                    sendMymDNSFrame(local_ips[i]);
                 }
                 // Reads the pairs two at a time, so the list becomes entries like "Name(address)".
                 // The bound of Count - 1 skips a trailing entry that has no partner.
@@ -721,9 +720,7 @@ namespace gardeto
                                                                               0x5f, 0x74, 0x63, 0x70, 0x05, 0x6c, 0x6f, 0x63, 0x61, 0x6c, 0x00, 0x00, 0x0c, 0x80, 0x01 });
 
             byte[] data = new byte[2048];
-            IPEndPoint sender2 = new IPEndPoint(IPAddress.Any, 0);
-
-            EndPoint tempRemoteEP = (EndPoint)sender2;
+            EndPoint tempRemoteEP = new IPEndPoint(IPAddress.Any, 0);
             mySender.ReceiveTimeout = 1000; // 设置超时时间为1000毫秒（1秒）
 
             //发送数据，发现器接收到的数据，就是这个内容
@@ -793,7 +790,6 @@ namespace gardeto
         public static List<string> getMyIPmsgFormDNS()
         {
             List<string> return_members = new List<string> { };
-            return_members.Clear();
             IPHostEntry hostInfo = Dns.GetHostEntry(Dns.GetHostName());
             NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 
@@ -850,10 +846,9 @@ namespace gardeto
         {
             string apath = System.Windows.Forms.Application.StartupPath + "\\";
 
-            int vv = langind; ;
             // Index 0, 1 and 2 pick a language file. Any other index leaves no .DAT name, so the
             // code goes to the 4444 fallback.
-            switch (vv)
+            switch (langind)
             {
                 case 0: apath += "RES_CN.DAT"; break;
                 case 1: apath += "RES_ENG.DAT"; break;
@@ -1050,14 +1045,14 @@ namespace gardeto
             // Names that do not fit the 2550-byte buffer are cut off.
             int rec = GetPrivateProfileString("DeviceList", null, null, buf, (uint)buf.Length, confpathnow);
 
-            int xh = 0;
-            // xh marks where the current name starts. A zero with i == xh is the empty string that
+            int nameStart = 0;
+            // nameStart marks where the current name starts. A zero with i == nameStart is the empty string that
             // closes the list. For example "A\0B\0\0" gives "A" and "B".
             for (int i = 0; i < rec; i++)
             {
                 if (buf[i] == 0)
                 {
-                    if (i == xh)
+                    if (i == nameStart)
                     {
                         break;
                     }
@@ -1065,9 +1060,9 @@ namespace gardeto
                     {
                         // The byte[] overload has no CharSet, so it is called as ANSI, and the
                         // bytes are decoded with the same default code page.
-                        string itemVer = System.Text.Encoding.Default.GetString(buf, xh, i - xh);
-                        devmsg.Add(itemVer);
-                        xh = i + 1;
+                        string keyName = System.Text.Encoding.Default.GetString(buf, nameStart, i - nameStart);
+                        devmsg.Add(keyName);
+                        nameStart = i + 1;
                     }
                 }
             }

@@ -296,13 +296,11 @@ namespace gardeto
         }
         public static bool initeUSB(string vid, string pid)
         {
-            bool b = SYDALIA_initeUSB(pid, vid);
-            return b;
+            return SYDALIA_initeUSB(pid, vid);
         }
         public static bool initeUSB(string vid, string pid, string did)
         {
-            bool b = SYDALIA_initeUSB2(pid, vid, did);
-            return b;
+            return SYDALIA_initeUSB2(pid, vid, did);
         }
     }
 }
