@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using UsbDeviceIds = new_ui_ins.DP_MP_3025DNW;
+using new_ui_ins;
 namespace gardeto
 {
     class printers
@@ -507,8 +507,8 @@ namespace gardeto
                     for (var i = 0; i < subkeys.Length; i++)
                     {
                         // Only subkeys whose names contain both "PID_" and "VID_" followed by the
-                        // UsbDeviceIds values are checked.
-                        if (subkeys[i].ToUpper().Contains("PID_" + UsbDeviceIds.dev_pid) && subkeys[i].ToUpper().Contains("VID_" + UsbDeviceIds.dev_vid))
+                        // DP_MP_3025DNW values are checked.
+                        if (subkeys[i].ToUpper().Contains("PID_" + DP_MP_3025DNW.dev_pid) && subkeys[i].ToUpper().Contains("VID_" + DP_MP_3025DNW.dev_vid))
                         {
                             var uri = AppState.reg_usb_printer_folder + subkeys[i] + "\\#\\Device Parameters";
                             if (ifExistRegKV(uri, AppState.reg_usb_printer_port))
